@@ -221,6 +221,15 @@ public sealed class ProjectAnalysis
     }
 
     /// <summary>
+    /// Set from the project list's check box. An excluded project is left out of Convert.
+    /// </summary>
+    public bool Excluded
+    {
+        get;
+        set;
+    }
+
+    /// <summary>
     /// A failed check or a skipped load shows the full error text. A failed load or any recorded
     /// error shows a fixed message instead. Otherwise the summary is empty.
     /// </summary>

@@ -1739,6 +1739,15 @@ namespace Migration.Views
         }
 
         /// <summary>
+        /// One-shot records are applied to the whole text before the line pass, so that pass takes
+        /// every other record.
+        /// </summary>
+        private static bool IsLineConversionRecord(ProjectItemRecord record)
+        {
+            return record.GetItemType() != ProjectItemType.OneShotChanges;
+        }
+
+        /// <summary>
         /// Converts one file in two passes. Code files first get the catalogue's one-shot
         /// replacements and the optional rename over the whole text. Then every file is rewritten
         /// line by line according to its kind. Config entries collected on the way are applied

@@ -113,7 +113,7 @@ namespace Migration.Views
 
             if (ext.Equals(ResourceStrings.GetString(584773991), StringComparison.InvariantCultureIgnoreCase))
             {
-                result = FileKind.AssemblyInfo;
+                result = FileKind.Config;
             }
             else if (ext.Equals(ResourceStrings.GetString(584773993), StringComparison.InvariantCultureIgnoreCase))
             {
@@ -880,10 +880,10 @@ namespace Migration.Views
                 bool addingContent = args.Changes.Count(k => k.AddedLength > 0) > 0;
                 if (addingContent)
                 {
-                    // After the 6th, 11th, 17th or 23rd character a separator is appended, so
+                    // After the 5th, 11th, 17th or 23rd character a separator is appended, so
                     // typing inserts group separators automatically. Deletions never reach this
                     // branch, so separators can still be removed.
-                    bool formatGUID = content.Length == 6 || content.Length == 11 || content.Length == 17 || content.Length == 23;
+                    bool formatGUID = content.Length == 5 || content.Length == 11 || content.Length == 17 || content.Length == 23;
                     if (formatGUID)
                     {
                         content += ResourceStrings.GetString(584774359);
@@ -1081,6 +1081,42 @@ namespace Migration.Views
         /// The callback invoked when the dispatcher is idle.
         /// </summary>
         private delegate void IdleCallback();
+
+        /// <summary>
+        /// The kind of a file to convert.
+        /// </summary>
+        internal enum FileKind
+        {
+            /// <summary>
+            /// The none.
+            /// </summary>
+            None,
+
+            /// <summary>
+            /// The project file.
+            /// </summary>
+            ProjectFile,
+
+            /// <summary>
+            /// The config file.
+            /// </summary>
+            Config,
+
+            /// <summary>
+            /// The C# file.
+            /// </summary>
+            CSharp,
+
+            /// <summary>
+            /// The Visual Basic file.
+            /// </summary>
+            VisualBasic,
+
+            /// <summary>
+            /// The resource designer file.
+            /// </summary>
+            ResourceDesigner,
+        }
 
         /// <summary>
         /// The current platform type.
