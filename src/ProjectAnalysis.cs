@@ -378,8 +378,7 @@ public sealed class ProjectAnalysis
                             {
                                 // A path that resolves under the project folder is used from
                                 // there. Otherwise its parent is taken from the process's current
-                                // directory. Path.Combine below returns relativePath unchanged
-                                // when it is rooted.
+                                // directory, and only the file name is combined with it below.
                                 string projectDirectory = Path.GetDirectoryName(GetProjectPath());
                                 string candidate = Path.Combine(projectDirectory, relativePath);
                                 if (File.Exists(candidate))
@@ -389,6 +388,7 @@ public sealed class ProjectAnalysis
                                 else
                                 {
                                     directory = Directory.GetParent(relativePath).FullName;
+                                    relativePath = Path.GetFileName(relativePath);
                                 }
                             }
 
@@ -406,10 +406,10 @@ public sealed class ProjectAnalysis
                             // LoadFile loads the assembly into this process; its version is read
                             // from AssemblyName.
                             Assembly assembly = Assembly.LoadFile(assemblyPath);
-                            string company = ((AssemblyCompanyAttribute)Attribute.GetCustomAttribute(assembly, typeof(AssemblyCompanyAttribute))).Company;
-                            string title = ((AssemblyTitleAttribute)Attribute.GetCustomAttribute(assembly, typeof(AssemblyTitleAttribute))).Title;
-                            title = title.Replace(ResourceStrings.GetString(584775168), string.Empty);
-                            title = title.Replace(ResourceStrings.GetString(584775185), string.Empty);
+                            string company = ((AssemblyCompanyAttribute)Attribute.GetCustomAttribute(assembly, typeof(AssemblyCompanyAttribute)))?.Company;
+                            string title = ((AssemblyTitleAttribute)Attribute.GetCustomAttribute(assembly, typeof(AssemblyTitleAttribute)))?.Title;
+                            title = title?.Replace(ResourceStrings.GetString(584775168), string.Empty);
+                            title = title?.Replace(ResourceStrings.GetString(584775185), string.Empty);
 
                             AssemblyName assemblyName = assembly.GetName();
                             int major = assemblyName.Version.Major;

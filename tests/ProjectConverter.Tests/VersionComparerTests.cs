@@ -5,13 +5,13 @@ using Xunit;
 public class VersionComparerTests
 {
     [Fact]
-    public void SortsVersionNamesByTheirDigits()
+    public void SortsVersionNamesByEachNumberInTurn()
     {
-        List<string> names = new List<string> { "v1_2", "v10", "v9" };
+        List<string> names = new List<string> { "v2_0", "v1_10", "v10", "v9" };
 
         names.Sort(new VersionComparer());
 
-        Assert.Equal(new[] { "v9", "v10", "v1_2" }, names);
+        Assert.Equal(new[] { "v1_10", "v2_0", "v9", "v10" }, names);
     }
 
     [Fact]

@@ -67,8 +67,8 @@ namespace Migration.Views
         }
 
         /// <summary>
-        /// A null or empty path does nothing. An unsupported folder shows a dialog and stops, and
-        /// an empty project name also stops.
+        /// A null or empty path does nothing. An unsupported folder or a missing converter folder
+        /// shows a dialog and stops, and an empty project name also stops.
         /// </summary>
         internal async Task ConvertFolderAsync(string i_ProjectPath)
         {
@@ -94,6 +94,12 @@ namespace Migration.Views
                 // and not under the entered path.
                 var myDocument = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal);
                 var str_ExistingPath = System.IO.Path.Combine(myDocument, project);
+
+                if (!Directory.Exists(str_ExistingPath))
+                {
+                    await ProjectFileHelper.PromptMessageAsync("Folder " + str_ExistingPath + " isn't found.", "Not found projects", MahApps.Metro.Controls.Dialogs.MessageDialogStyle.Affirmative, null);
+                    return;
+                }
 
                 string[] designers_cs_WPF = Directory.GetFiles(str_ExistingPath, "*Designer.cs", SearchOption.AllDirectories);
                 string[] designers_vb_WPF = Directory.GetFiles(str_ExistingPath, "*Designer.vb", SearchOption.AllDirectories);
@@ -137,8 +143,9 @@ namespace Migration.Views
                 list_ResourceVb.AddRange(resx_vb);
 
                 // Set before the loops so addCurrentFile divides by the full total. For example, 3
-                // convert files plus 1 revert file gives 4.
+                // convert files plus 1 revert file gives 4. Each run counts its files from 0.
                 i_FilesCount = list_RevertFiles.Count + list_ConvertFiles.Count;
+                n_FilesUpdated = 0;
 
                 // Convert files are always handled before revert files.
                 foreach (var rFile in list_ConvertFiles)

@@ -1260,8 +1260,12 @@ namespace Migration.Views
             // Saved before the renumbering pass, which reloads the catalogue from disk.
             _xmlDataProvider.Document.Save(localFilePath);
 
-            // Removing the highest id leaves no ids to shift.
-            if (currentValue == _maxOneShotId) return;
+            // Removing the highest id leaves no ids to shift, and the next lower id is the highest.
+            if (currentValue == _maxOneShotId)
+            {
+                _maxOneShotId = currentValue - 1;
+                return;
+            }
 
             var xDocument = new XmlDocument();
             xDocument.Load(localFilePath);
@@ -1858,7 +1862,8 @@ namespace Migration.Views
 
                             oneShotApplied = true;
 
-                            if (position > 0)
+                            // An empty text is found at 0 but has nothing to replace.
+                            if (record.GetPath().Length > 0)
                             {
                                 // string.Replace is ordinal and replaces every occurrence in the
                                 // text.
@@ -1871,7 +1876,7 @@ namespace Migration.Views
                         {
                             var position = content.IndexOf(oldNameTextBox.Text, StringComparison.InvariantCulture);
 
-                            if (position > 0)
+                            if (position >= 0)
                             {
                                 content = content.Replace(oldNameTextBox.Text, newNameTextBox.Text);
                                 renameApplied = true;
@@ -1894,7 +1899,11 @@ namespace Migration.Views
                     if (fileKind == ProjectFileHelper.FileKind.Config &&
                         content.IndexOf(ResourceStrings.GetString(584766551),
                             StringComparison.InvariantCultureIgnoreCase) > -1)
+                    {
+                        // Nothing is changed, so the backup goes as at the end.
+                        if (!string.IsNullOrEmpty(backupPath)) File.Delete(backupPath);
                         return;
+                    }
                 }
                 else if (ProjectAnalysis.ParseNumber(project.GetVersionCode()) > 8)
                 {
@@ -1905,7 +1914,11 @@ namespace Migration.Views
 
                     if (fileKind == ProjectFileHelper.FileKind.Config &&
                         content.IndexOf(versionMarker, StringComparison.InvariantCultureIgnoreCase) > -1)
+                    {
+                        // Nothing is changed, so the backup goes as at the end.
+                        if (!string.IsNullOrEmpty(backupPath)) File.Delete(backupPath);
                         return;
+                    }
                 }
 
                 fileStream.Position = 0;

@@ -412,7 +412,7 @@ namespace Migration.Views
             localKey = registryKey.OpenSubKey(subKey);
             try
             {
-                double num = Convert.ToDouble(version);
+                double num = Convert.ToDouble(version, System.Globalization.CultureInfo.InvariantCulture);
                 if (num < 8.0)
                 {
                     result = (string)localKey.GetValue(ResourceStrings.GetString(584773882));
@@ -427,6 +427,10 @@ namespace Migration.Views
             catch (Exception)
             {
                 result = null;
+            }
+            finally
+            {
+                localKey?.Dispose();
             }
             return result;
         }
